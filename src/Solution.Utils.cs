@@ -29,9 +29,9 @@ namespace RalsaNo.ViMo
             using var valuePadding = ValueSerializer.Serialize<Size>(in padding);
 
             VimoException.ThrowOnError(ViMoStd.InferenceApi.RoiAlign(
-                valueRoi,
-                valueShifting,
-                valuePadding,
+                valueRoi.DangerousGetHandle(),
+                valueShifting.DangerousGetHandle(),
+                valuePadding.DangerousGetHandle(),
                 out nint pointer));
             return ValueSerializer.Deserialize<Rect>(in pointer);
         }
@@ -43,7 +43,7 @@ namespace RalsaNo.ViMo
             using var rspValue = ValueSerializer.Serialize(rsp, rsp.GetType());
             using var valueImage = ValueSerializer.Serialize<Mat>(in image);
             VimoException.ThrowOnError(ViMoStd.InferenceApi.Visualize(
-                rspValue, valueImage, out nint pointer));
+                rspValue.DangerousGetHandle(), valueImage.DangerousGetHandle(), out nint pointer));
             using var retValue = new Value(pointer);
             // The result is cloned before the native value is disposed, so the caller's image does
             // not depend on memory the engine frees.
@@ -60,7 +60,7 @@ namespace RalsaNo.ViMo
         public static IEnumerable<Tuple<string, Rect>> ConvertResponseToBoundingBox(in Response rsp)
         {
             using var rspValue = ValueSerializer.Serialize(rsp, rsp.GetType());
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToBoundingBox(rspValue, out IntPtr pointer));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToBoundingBox(rspValue.DangerousGetHandle(), out IntPtr pointer));
             return ValueSerializer.Deserialize<List<Tuple<string, Rect>>>(in pointer);
         }
 
@@ -75,7 +75,7 @@ namespace RalsaNo.ViMo
         public static IEnumerable<RegionMaskInfo> ConvertResponseToBoundingBoxAndMask(in Response rsp)
         {
             using var rspValue = ValueSerializer.Serialize(rsp, rsp.GetType());
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToBoundingBoxAndMask(rspValue, out IntPtr pointer));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToBoundingBoxAndMask(rspValue.DangerousGetHandle(), out IntPtr pointer));
             return ValueSerializer.Deserialize<List<RegionMaskInfo>>(in pointer);
         }
 
@@ -90,7 +90,7 @@ namespace RalsaNo.ViMo
         public static IEnumerable<RegionMaskInfo> ConvertResponseToMinAreaRectAndMask(in Response rsp)
         {
             using var rspValue = ValueSerializer.Serialize(rsp, rsp.GetType());
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToMinAreaRectAndMask(rspValue, out IntPtr pointer));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToMinAreaRectAndMask(rspValue.DangerousGetHandle(), out IntPtr pointer));
             return ValueSerializer.Deserialize<List<RegionMaskInfo>>(in pointer);
         }
 
@@ -105,7 +105,7 @@ namespace RalsaNo.ViMo
         public static IEnumerable<Tuple<string, RotatedRect>> ConvertResponseToMinAreaRect(in Response rsp)
         {
             using var rspValue = ValueSerializer.Serialize(rsp, rsp.GetType());
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToMinAreaRect(rspValue, out IntPtr pointer));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertResponseToMinAreaRect(rspValue.DangerousGetHandle(), out IntPtr pointer));
             return ValueSerializer.Deserialize<List<Tuple<string, RotatedRect>>>(in pointer);
         }
 
@@ -131,7 +131,7 @@ namespace RalsaNo.ViMo
             {
                 // A null FilePath is passed through here, not replaced with a default.
                 using var path = ValueSerializer.Serialize<string>(value.FilePath, null);
-                VimoException.ThrowOnError(ViMoStd.InferenceApi.SetLoggingConfig(value.Level, path));
+                VimoException.ThrowOnError(ViMoStd.InferenceApi.SetLoggingConfig(value.Level, path.DangerousGetHandle()));
             }
         }
         /// <summary>
@@ -188,7 +188,7 @@ namespace RalsaNo.ViMo
         public static void BindLicenseKey(in string key)
         {
             using var valueKey = ValueSerializer.Serialize<string>(in key);
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.BindLicenseKey(valueKey));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.BindLicenseKey(valueKey.DangerousGetHandle()));
         }
 
         /// <summary>   Unbind license key. </summary>
@@ -199,7 +199,7 @@ namespace RalsaNo.ViMo
         public static void UnbindLicenseKey(in string key)
         {
             using var valueKey = ValueSerializer.Serialize<string>(in key);
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.UnbindLicenseKey(valueKey));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.UnbindLicenseKey(valueKey.DangerousGetHandle()));
         }
 
         /// <summary>   Refreshs the license status. </summary>

@@ -38,7 +38,7 @@ namespace RalsaNo.ViMo
         public void LoadFromFile(in string configPath)
         {
             using var path = ValueSerializer.Serialize<string>(in configPath);
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromFile(path, out handle));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromFile(path.DangerousGetHandle(), out handle));
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace RalsaNo.ViMo
             using var moduleIdValue = ValueSerializer.Serialize<string>(in moduleId);
             using var optionValue = ValueSerializer.Serialize<InitOption>(in option);
             VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateModuleWithOption(
-                handle, moduleIdValue, optionValue, out nint pointer));
+                handle, moduleIdValue.DangerousGetHandle(), optionValue.DangerousGetHandle(), out nint pointer));
             // The native pointer is wrapped according to T; if T has no registered factory,
             // NotSupportedException is thrown and the native module is left unwrapped.
             return ModuleFactory.Create<T>(pointer);
@@ -94,7 +94,7 @@ namespace RalsaNo.ViMo
             VimoException.Expects(ErrorCode.NotInit, !IsInvalid, "not init");
             using var moduleIdValue = ValueSerializer.Serialize<string>(in moduleId);
             VimoException.ThrowOnError(ViMoStd.InferenceApi.CreatePipelines(
-                handle, moduleIdValue, useGpu, deviceId, out nint pointer));
+                handle, moduleIdValue.DangerousGetHandle(), useGpu, deviceId, out nint pointer));
             return new Pipelines(pointer, GetModuleInfo(moduleId).Type);
         }
 
@@ -104,7 +104,7 @@ namespace RalsaNo.ViMo
             using var moduleIdValue = ValueSerializer.Serialize<string>(in moduleId);
             using var optionMapValue = ValueSerializer.Serialize(in optionMap);
             VimoException.ThrowOnError(ViMoStd.InferenceApi.CreatePipelinesWithOptions(
-                handle, moduleIdValue, optionMapValue, out nint pointer));
+                handle, moduleIdValue.DangerousGetHandle(), optionMapValue.DangerousGetHandle(), out nint pointer));
             return new Pipelines(pointer, GetModuleInfo(moduleId).Type);
         }
 
@@ -112,7 +112,7 @@ namespace RalsaNo.ViMo
         {
             VimoException.Expects(ErrorCode.NotInit, !IsInvalid, "not init");
             using var moduleIdValue = ValueSerializer.Serialize<string>(in moduleId);
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.GetModuleInfoFromSolution(handle, moduleIdValue, out nint pointer));
+            VimoException.ThrowOnError(ViMoStd.InferenceApi.GetModuleInfoFromSolution(handle, moduleIdValue.DangerousGetHandle(), out nint pointer));
             return ValueSerializer.Deserialize<ModuleInfo>(in pointer);
         }
 

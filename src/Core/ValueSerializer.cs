@@ -149,7 +149,7 @@ namespace RalsaNo.ViMo.Core
             return GetConverter(type).ReadAsObject(in value, type, options)!;
         }
 
-        public static Value Serialize<T>(T value, ConverterOption? options = null)
+        public static Value Serialize<T>(in T value, ConverterOption? options = null)
         {
             return GetConverter<T>().Write(value, options);
         }

@@ -1,9 +1,7 @@
-using RalsaNo.ViMo.Json;
 using System;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using RalsaNo.ViMo.Core;
-using RalsaNo.ViMo.Data;
 using RalsaNo.ViMo.Core.Serialization;
 using RalsaNo.ViMo.Core.Serialization.Converters.OpenCvSharp;
 using OpenCvSharp;

@@ -26,13 +26,13 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
             /// </summary>
             internal override ResponseList<T> Read(in Value value, Type type, ConverterOption options)
             {
-                return new ResponseList<T>(ValueSerializer.Deserialize<List<Tuple<OpenCvSharp.Rect, T>>>(value, options));
+                return new ResponseList<T>(ValueSerializer.Deserialize<List<Tuple<global::OpenCvSharp.Rect, T>>>(value, options));
             }
 
             internal override Value Write(ResponseList<T> value, ConverterOption options)
             {
                 // Relies on ResponseList<T> converting to List<Tuple<Rect, T>>.
-                return ValueSerializer.Serialize((List<Tuple<OpenCvSharp.Rect, T>>)value, options);
+                return ValueSerializer.Serialize((List<Tuple<global::OpenCvSharp.Rect, T>>)value, options);
             }
         }
     }
