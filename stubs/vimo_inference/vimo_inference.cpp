@@ -3,6 +3,8 @@
 // it does the container work for real (values, tensors, sequences, status objects, solutions)
 // and answers with results computed from its input. It is not a neural network.
 // Spec: ../shared/engine-standin.md. Built by stubs/vimo_inference.targets with g++.
+#include <algorithm>
+#include <cmath>
 #include <cstdint>
 #include <cstring>
 #include <fstream>
@@ -232,6 +234,358 @@ Solution* parse_solution(const std::string& text) {
     return sol;
 }
 
+// ---- geometry ----
+struct Rc { int x = 0, y = 0, w = 0, h = 0; };
+struct RR { float cx = 0, cy = 0, w = 0, h = 0, a = 0; };
+struct P { float x, y; };
+
+Value* rect(Rc r) { int32_t d[4] = {r.x, r.y, r.w, r.h}; return tensor(Int32, {4}, d); }
+Value* rrect(RR r) { float d[5] = {r.cx, r.cy, r.w, r.h, r.a}; return tensor(Float32, {5}, d); }
+Value* pts(const std::vector<P>& p) {
+    std::vector<Value*> items;
+    for (auto& q : p) { float d[2] = {q.x, q.y}; items.push_back(tensor(Float32, {2}, d)); }
+    return seq(items);
+}
+Rc read_rect(Value* v) { return {(int)rnum(v, 0), (int)rnum(v, 1), (int)rnum(v, 2), (int)rnum(v, 3)}; }
+RR read_rrect(Value* v) {
+    return {(float)rnum(v, 0), (float)rnum(v, 1), (float)rnum(v, 2), (float)rnum(v, 3), (float)rnum(v, 4)};
+}
+std::vector<P> read_pts(Value* v) {
+    std::vector<P> p;
+    if (v && v->seq) for (auto* q : v->items) p.push_back({(float)rnum(q, 0), (float)rnum(q, 1)});
+    return p;
+}
+RR rr_of(Rc r) { return {r.x + r.w / 2.f, r.y + r.h / 2.f, (float)r.w, (float)r.h, 0}; }
+std::vector<P> corners(Rc r) {
+    return {{(float)r.x, (float)r.y}, {(float)(r.x + r.w), (float)r.y},
+            {(float)(r.x + r.w), (float)(r.y + r.h)}, {(float)r.x, (float)(r.y + r.h)}};
+}
+std::vector<P> corners(RR r) {
+    double t = r.a * M_PI / 180, c = std::cos(t), s = std::sin(t);
+    std::vector<P> p;
+    for (auto d : {P{-r.w / 2, -r.h / 2}, P{r.w / 2, -r.h / 2}, P{r.w / 2, r.h / 2}, P{-r.w / 2, r.h / 2}})
+        p.push_back({(float)(r.cx + d.x * c - d.y * s), (float)(r.cy + d.x * s + d.y * c)});
+    return p;
+}
+Rc bbox(const std::vector<P>& p) {
+    if (p.empty()) return {};
+    float x0 = p[0].x, y0 = p[0].y, x1 = x0, y1 = y0;
+    for (auto& q : p) { x0 = std::min(x0, q.x); y0 = std::min(y0, q.y); x1 = std::max(x1, q.x); y1 = std::max(y1, q.y); }
+    int ix = (int)std::floor(x0), iy = (int)std::floor(y0);
+    return {ix, iy, (int)std::ceil(x1) - ix, (int)std::ceil(y1) - iy};
+}
+
+// ---- images and regions ----
+struct Image {
+    int rows, cols, ch;
+    const uint8_t* d;
+    float gray(int x, int y) const {
+        int s = 0;
+        for (int c = 0; c < ch; ++c) s += d[((size_t)y * cols + x) * ch + c];
+        return (float)s / ch;
+    }
+};
+Image image_of(Value* v) {
+    if (!v || v->seq || v->shape.size() < 2 || elem_count(v) == 0) throw Err{InvalidImageData, "request image is empty"};
+    if (v->type != Uint8) throw Err{InvalidImageData, "only 8-bit images are handled"};
+    return {(int)v->shape[0], (int)v->shape[1], v->shape.size() > 2 ? (int)v->shape[2] : 1, (const uint8_t*)v->data};
+}
+Rc clip(Rc r, const Image& im) {
+    if (r.w <= 0 || r.h <= 0) return {0, 0, im.cols, im.rows};
+    int x0 = std::max(0, r.x), y0 = std::max(0, r.y);
+    int x1 = std::min(im.cols, r.x + r.w), y1 = std::min(im.rows, r.y + r.h);
+    return {x0, y0, std::max(0, x1 - x0), std::max(0, y1 - y0)};
+}
+Rc region_of(Value* req, const Image& im) {
+    auto* t = field(req, "infer_roi_type");
+    int type = t ? (int)rnum(t) : 0;
+    Rc roi = field(req, "roi") ? read_rect(field(req, "roi")) : Rc{};
+    RR rr = field(req, "rotated_roi") ? read_rrect(field(req, "rotated_roi")) : RR{};
+    if (type == 1) return clip(roi, im);
+    if (type == 2 || (rr.w != 0 && rr.h != 0)) return clip(bbox(corners(rr)), im);
+    return clip(roi, im);
+}
+
+// Foreground: mean over channels at least 128; components are 4-connected, in raster order.
+struct Comp { Rc box; int area = 0; double sum = 0, sumsq = 0; float lo = 255, hi = 0; };
+struct Scan {
+    Rc R;
+    std::vector<float> gray;
+    std::vector<uint8_t> fg;
+    int fgcount = 0;
+    std::vector<Comp> comps;
+    float at(int x, int y) const { return gray[(size_t)(y - R.y) * R.w + (x - R.x)]; }
+};
+Scan scan(const Image& im, Rc R) {
+    Scan s;
+    s.R = R;
+    size_t n = (size_t)R.w * R.h;
+    s.gray.resize(n);
+    s.fg.resize(n);
+    for (int y = 0; y < R.h; ++y)
+        for (int x = 0; x < R.w; ++x) {
+            float g = im.gray(R.x + x, R.y + y);
+            s.gray[(size_t)y * R.w + x] = g;
+            s.fg[(size_t)y * R.w + x] = g >= 128;
+            s.fgcount += g >= 128;
+        }
+    std::vector<uint8_t> seen(n);
+    for (size_t start = 0; start < n; ++start) {
+        if (!s.fg[start] || seen[start]) continue;
+        Comp c;
+        int x0 = R.w, y0 = R.h, x1 = -1, y1 = -1;
+        std::vector<size_t> stack{start};
+        seen[start] = 1;
+        while (!stack.empty()) {
+            size_t i = stack.back();
+            stack.pop_back();
+            int x = (int)(i % R.w), y = (int)(i / R.w);
+            float g = s.gray[i];
+            ++c.area; c.sum += g; c.sumsq += (double)g * g; c.lo = std::min(c.lo, g); c.hi = std::max(c.hi, g);
+            x0 = std::min(x0, x); y0 = std::min(y0, y); x1 = std::max(x1, x); y1 = std::max(y1, y);
+            const int dx[] = {1, -1, 0, 0}, dy[] = {0, 0, 1, -1};
+            for (int k = 0; k < 4; ++k) {
+                int nx = x + dx[k], ny = y + dy[k];
+                if (nx < 0 || ny < 0 || nx >= R.w || ny >= R.h) continue;
+                size_t j = (size_t)ny * R.w + nx;
+                if (s.fg[j] && !seen[j]) { seen[j] = 1; stack.push_back(j); }
+            }
+        }
+        c.box = {R.x + x0, R.y + y0, x1 - x0 + 1, y1 - y0 + 1};
+        s.comps.push_back(c);
+    }
+    return s;
+}
+float score_of(const Comp& c) { return (float)(c.sum / c.area / 255); }
+float share_of(const Scan& s) { return s.fg.empty() ? 0.f : (float)s.fgcount / s.fg.size(); }
+// Float32 [h, w, 1] of gray / 255 over r, which lies inside the scanned region.
+Value* float_map(const Scan& s, Rc r) {
+    auto* v = tensor(Float32, {r.h, r.w, 1});
+    auto* d = (float*)v->data;
+    for (int y = 0; y < r.h; ++y)
+        for (int x = 0; x < r.w; ++x) d[(size_t)y * r.w + x] = s.at(r.x + x, r.y + y) / 255;
+    return v;
+}
+
+double pnum(Value* params, const char* key, double def) {
+    auto* v = field(params, key);
+    return v ? rnum(v) : def;
+}
+// score_thresholds {label: minimum}, where a module has them.
+bool passes(Value* params, const std::string& label, float score) {
+    auto* v = field(field(params, "score_thresholds"), label);
+    return !v || score >= rnum(v);
+}
+const std::string kFg = "foreground";
+
+Value* compute(int type, Value* params, const Image& im, Rc R) {
+    Scan s = scan(im, R);
+    Entries rsp{{"type", i32(type)}, {"roi", rect(R)}, {"rotated_roi", rrect(rr_of(R))}};
+    std::vector<Value*> items;
+    auto comp_items = [&](auto make) {
+        for (size_t i = 0; i < s.comps.size(); ++i)
+            if (passes(params, kFg, score_of(s.comps[i]))) items.push_back(make((int)i, s.comps[i], score_of(s.comps[i])));
+    };
+    auto region = [&](const Comp& c) {
+        return Entries{{"bounding_rect", rect(c.box)}, {"min_area_rect", rrect(rr_of(c.box))},
+                       {"area", i32(c.area)}, {"outer_contour", pts(corners(c.box))}, {"inner_contours", seq({})}};
+    };
+    auto character = [&](const Comp& c, float score) {
+        return dict({{"label", str(kFg)}, {"score", f32(score)}, {"polygon", pts(corners(c.box))}});
+    };
+    switch (type) {
+        case 1: {  // Classification
+            float share = share_of(s);
+            bool fore = share >= 0.5f;
+            std::string label = fore ? kFg : "background";
+            if (passes(params, label, share))
+                items.push_back(dict({{"id", i32(fore)}, {"label", str(label)}, {"score", f32(share)}}));
+            rsp.push_back({"labels", seq(items)});
+            break;
+        }
+        case 2:  // Detection
+        case 8:  // DetRotation
+            comp_items([&](int id, const Comp& c, float score) {
+                Entries e{{"id", i32(id)}, {"label", str(kFg)}, {"score", f32(score)}};
+                if (type == 8) e.push_back({"angle", f32(0)});
+                e.push_back({type == 8 ? "polys" : "bounding_box", pts(corners(c.box))});
+                return dict(e);
+            });
+            rsp.push_back({"boxes", seq(items)});
+            break;
+        case 3:  // Ocr
+        case 5:  // SequenceOcr
+            comp_items([&](int id, const Comp& c, float score) {
+                return dict({{"id", i32(id)}, {"label", str(kFg)}, {"comment", str("")}, {"score", f32(score)},
+                             {"polygon", pts(corners(c.box))}, {"direction", i32(0)}});
+            });
+            rsp.push_back({"blocks", seq(items)});
+            break;
+        case 4: {  // Segmentation
+            auto* mask = tensor(Uint8, {R.h, R.w, 1}, s.fg.data());
+            rsp.push_back({"mask", mask});
+            rsp.push_back({"label_map", dict({{"background", i32(0)}, {kFg, i32(1)}})});
+            if (pnum(params, "with_score_map", 0)) rsp.push_back({"score_map", float_map(s, R)});
+            if (pnum(params, "with_region_info", 0)) {
+                comp_items([&](int id, const Comp& c, float score) {
+                    double mean = c.sum / c.area;
+                    Entries e{{"id", i32(id)}, {"label", str(kFg)},
+                              {"long_side", f32((float)std::max(c.box.w, c.box.h))},
+                              {"short_side", f32((float)std::min(c.box.w, c.box.h))},
+                              {"gray_mean", f32((float)mean)}, {"gray_variance", f32((float)(c.sumsq / c.area - mean * mean))},
+                              {"gray_range", i32((int)(c.hi - c.lo))}, {"mean_score", f32(score)}};
+                    for (auto& kv : region(c)) e.push_back(kv);
+                    return dict(e);
+                });
+                rsp.push_back({"region_infos", seq(items)});
+            }
+            break;
+        }
+        case 6:  // MultiRoi
+        case 9: {  // MultiRotatedRoi
+            for (auto* b : (field(params, "boxes") ? field(params, "boxes")->items : std::vector<Value*>{})) {
+                bool ratio = pnum(b, "type", 1) == 1;
+                float sx = ratio ? R.w : 1, sy = ratio ? R.h : 1;
+                if (type == 6) {
+                    items.push_back(rect({R.x + (int)std::lround(pnum(b, "x", 0) * sx), R.y + (int)std::lround(pnum(b, "y", 0) * sy),
+                                          (int)std::lround(pnum(b, "width", 1) * sx), (int)std::lround(pnum(b, "height", 1) * sy)}));
+                } else {
+                    items.push_back(rrect({(float)(R.x + pnum(b, "center_x", 0) * sx), (float)(R.y + pnum(b, "center_y", 0) * sy),
+                                           (float)(pnum(b, "width", 1) * sx), (float)(pnum(b, "height", 1) * sy),
+                                           (float)pnum(b, "angle", 0)}));
+                }
+            }
+            if (items.empty()) items.push_back(type == 6 ? rect(R) : rrect(rr_of(R)));
+            rsp.push_back({"rois", seq(items)});
+            break;
+        }
+        case 7: {  // UAD
+            float share = share_of(s);
+            rsp.push_back({"anomaly_score", f32(share)});
+            rsp.push_back({"label", str(share > pnum(params, "abnormal_threshold", 0) ? "abnormal" : "normal")});
+            if (pnum(params, "with_heatmap", 1)) rsp.push_back({"heatmap", float_map(s, R)});
+            if (pnum(params, "with_abnormal_region", 0)) {
+                for (auto& c : s.comps)
+                    if (c.area > pnum(params, "area_threshold", 0)) items.push_back(dict(region(c)));
+                rsp.push_back({"abnormal_regions", seq(items)});
+            }
+            break;
+        }
+        case 10: {  // SmartMatch
+            Entries status;
+            for (auto& t : entries(field(params, "template_params"))) {
+                double threshold = pnum(t.second, "score_threshold", 0.5);
+                size_t limit = (size_t)pnum(t.second, "find_num", 0), found = 0;
+                for (auto& c : s.comps) {
+                    if (score_of(c) < threshold || (limit && found >= limit)) continue;
+                    items.push_back(dict({{"id", i32((int)found++)}, {"score", f32(score_of(c))}, {"scale_x", f32(1)},
+                                          {"scale_y", f32(1)}, {"label", str(t.first)},
+                                          {"matched_features", pts(corners(c.box))}, {"rotated_rect", rrect(rr_of(c.box))}}));
+                }
+                status.push_back({t.first, i32(found ? 0 : 1)});
+            }
+            rsp.push_back({"results", seq(items)});
+            rsp.push_back({"run_status", dict(status)});
+            break;
+        }
+        case 11:  // SOCV
+            for (size_t i = 0; i < s.comps.size(); ++i) {
+                auto& c = s.comps[i];
+                items.push_back(dict({{"id", i32((int)i)}, {"bounding_rect", rect(c.box)}, {"min_area_rect", rrect(rr_of(c.box))},
+                                      {"character_info", character(c, score_of(c))},
+                                      {"verification_label_scores", dict({{kFg, f32(score_of(c))}})}}));
+            }
+            rsp.push_back({"socv_infos", seq(items)});
+            break;
+        case 12: {  // USOCV
+            double limit = pnum(field(params, "default_usverification_params"), "abnormal_threshold", 0);
+            for (size_t i = 0; i < s.comps.size(); ++i) {
+                auto& c = s.comps[i];
+                float anomaly = 1 - score_of(c);
+                items.push_back(dict({{"id", i32((int)i)}, {"anomaly_score", f32(anomaly)}, {"bounding_rect", rect(c.box)},
+                                      {"min_area_rect", rrect(rr_of(c.box))}, {"character_info", character(c, score_of(c))},
+                                      {"verification_label", str(anomaly > limit ? "abnormal" : "normal")},
+                                      {"heatmap", float_map(s, c.box)}}));
+            }
+            rsp.push_back({"usocv_infos", seq(items)});
+            break;
+        }
+    }
+    return dict(rsp);
+}
+
+Value* run_request(int type, Value* params, Value* req) {
+    Image im = image_of(field(req, "image"));
+    return compute(type, params, im, region_of(req, im));
+}
+
+// ---- modules and their parameter files ----
+struct Module {
+    ModDef def;
+    Value* params;
+    int max_batch;
+    ~Module() { release(params); }
+};
+
+Module* create_module(Solution* s, Value* id, int max_batch) {
+    auto* m = new Module{s->find(rstr(id)), dict({}), max_batch};
+    log(2, "module created: " + m->def.id);
+    return m;
+}
+
+const char kParamsMagic[] = "VIMO-PARAMS-1\n";
+void write_tree(std::ostream& o, const Value* v) {
+    o.put(v->seq ? 1 : 0);
+    if (v->seq) {
+        uint64_t n = v->items.size();
+        o.write((const char*)&n, sizeof n);
+        for (auto* c : v->items) write_tree(o, c);
+        return;
+    }
+    int32_t type = v->type;
+    uint32_t rank = (uint32_t)v->shape.size();
+    o.write((const char*)&type, sizeof type);
+    o.write((const char*)&rank, sizeof rank);
+    o.write((const char*)v->shape.data(), rank * sizeof(int64_t));
+    o.write((const char*)v->data, elem_count(v) * elem_size(type) * (rank ? 1 : 0));
+}
+Value* read_tree(std::istream& in) {
+    auto bad = [] { return Err{InvalidArgument, "params file is damaged"}; };
+    int tag = in.get();
+    if (tag == 1) {
+        uint64_t n = 0;
+        if (!in.read((char*)&n, sizeof n)) throw bad();
+        std::vector<Value*> items;
+        try { for (uint64_t i = 0; i < n; ++i) items.push_back(read_tree(in)); }
+        catch (...) { for (auto* c : items) release(c); throw; }
+        return seq(items);
+    }
+    int32_t type = 0;
+    uint32_t rank = 0;
+    if (tag != 0 || !in.read((char*)&type, sizeof type) || !in.read((char*)&rank, sizeof rank) || rank > 16) throw bad();
+    std::vector<int64_t> shape(rank);
+    if (!in.read((char*)shape.data(), rank * sizeof(int64_t))) throw bad();
+    auto* v = tensor(type, shape);
+    if (!in.read((char*)v->data, elem_count(v) * elem_size(type) * (rank ? 1 : 0))) { release(v); throw bad(); }
+    return v;
+}
+void save_params(Value* path, const Value* params) {
+    auto p = rstr(path);
+    std::ofstream out(p, std::ios::binary | std::ios::trunc);
+    if (!out) throw Err{InvalidArgument, "cannot write params file: " + p};
+    out << kParamsMagic;
+    write_tree(out, params);
+    if (!out) throw Err{InternalError, "writing params file failed: " + p};
+}
+Value* load_params(Value* path) {
+    auto p = rstr(path);
+    std::ifstream in(p, std::ios::binary);
+    if (!in) throw Err{FileNotExists, "params file not found: " + p};
+    std::string magic(sizeof kParamsMagic - 1, '\0');
+    if (!in.read(&magic[0], magic.size()) || magic != kParamsMagic) throw Err{InvalidArgument, "not a params file: " + p};
+    return read_tree(in);
+}
+
 Status* not_yet(const char* what) { return fail(InternalError, std::string(what) + " is not implemented"); }
 
 }  // namespace
@@ -334,15 +688,34 @@ static Status* GetModuleInfoFromSolution(Solution* s, Value* id, Value** out) {
 }
 static void ReleaseSolution(Solution* s) { delete s; }
 
-static Status* CreateModule(Solution*, Value*, int32_t, int32_t, void**) { return not_yet("CreateModule"); }
+static Status* CreateModule(Solution* s, Value* id, int32_t, int32_t, Module** out) {
+    return guard([&] { *out = create_module(s, id, 1); });
+}
 static Status* CreatePipelines(Solution*, Value*, int32_t, int32_t, void**) { return not_yet("CreatePipelines"); }
-static Status* GetModuleInfoFromModule(void*, Value**) { return not_yet("GetModuleInfoFromModule"); }
-static Status* GetModuleParams(void*, Value**) { return not_yet("GetModuleParams"); }
-static Status* SetModuleParams(void*, Value*) { return not_yet("SetModuleParams"); }
-static Status* RunModule(void*, Value*, Value**) { return not_yet("RunModule"); }
-static Status* SaveModuleParams(void*, Value*) { return not_yet("SaveModuleParams"); }
-static Status* LoadModuleParams(void*, Value*) { return not_yet("LoadModuleParams"); }
-static void ReleaseModule(void*) {}
+static Status* GetModuleInfoFromModule(Module* m, Value** out) { return guard([&] { *out = module_info(m->def); }); }
+static Status* GetModuleParams(Module* m, Value** out) { return guard([&] { *out = retain(m->params); }); }
+static Status* SetModuleParams(Module* m, Value* params) {
+    return guard([&] {
+        auto* copy = clone(need(params));
+        release(m->params);
+        m->params = copy;
+    });
+}
+static Status* RunModule(Module* m, Value* req, Value** out) {
+    return guard([&] {
+        log(3, "run module " + m->def.id);
+        *out = run_request(m->def.type, m->params, need(req));
+    });
+}
+static Status* SaveModuleParams(Module* m, Value* path) { return guard([&] { save_params(path, m->params); }); }
+static Status* LoadModuleParams(Module* m, Value* path) {
+    return guard([&] {
+        auto* loaded = load_params(path);
+        release(m->params);
+        m->params = loaded;
+    });
+}
+static void ReleaseModule(Module* m) { delete m; }
 static Status* RunPipelines(void*, Value*, Value**) { return not_yet("RunPipelines"); }
 static void ReleasePipelines(void*) {}
 static Status* ConvertToAnyResponse(Value*, Value**) { return not_yet("ConvertToAnyResponse"); }
@@ -355,11 +728,30 @@ static Status* GetLicenseInfo(Value**) { return not_yet("GetLicenseInfo"); }
 static Status* BindLicenseKey(Value*) { return not_yet("BindLicenseKey"); }
 static Status* UnbindLicenseKey(Value*) { return not_yet("UnbindLicenseKey"); }
 static Status* RefreshLicenseStatus() { return not_yet("RefreshLicenseStatus"); }
-static Status* CreateModuleWithOption(Solution*, Value*, Value*, void**) { return not_yet("CreateModuleWithOption"); }
+static Status* CreateModuleWithOption(Solution* s, Value* id, Value* option, Module** out) {
+    return guard([&] { *out = create_module(s, id, (int)pnum(option, "max_batch", 1)); });
+}
 static Status* CreatePipelinesWithOptions(Solution*, Value*, Value*, void**) { return not_yet("CreatePipelinesWithOptions"); }
 static Status* SetCustomLogger(LoggerCallBack) { return not_yet("SetCustomLogger"); }
-static Status* QueryModuleFeature(void*, int32_t, Value**) { return not_yet("QueryModuleFeature"); }
-static Status* RunModuleBatch(void*, Value*, Value**) { return not_yet("RunModuleBatch"); }
+static Status* QueryModuleFeature(Module* m, int32_t feature, Value** out) {
+    return guard([&] {
+        if (feature != 0) throw Err{InvalidArgument, "unknown module feature " + std::to_string(feature)};
+        *out = i32(m->max_batch);
+    });
+}
+static Status* RunModuleBatch(Module* m, Value* reqs, Value** out) {
+    return guard([&] {
+        if (!need(reqs)->seq) throw Err{InvalidArgument, "requests are not a sequence"};
+        std::vector<Value*> rsps;
+        try {
+            for (auto* req : reqs->items) {
+                log(3, "run module " + m->def.id);
+                rsps.push_back(run_request(m->def.type, m->params, req));
+            }
+        } catch (...) { for (auto* r : rsps) release(r); throw; }
+        *out = seq(rsps);
+    });
+}
 static Status* RunPipelinesBatch(void*, Value*, Value**) { return not_yet("RunPipelinesBatch"); }
 static Status* ConvertResponseToBoundingBoxAndMask(Value*, Value**) { return not_yet("ConvertResponseToBoundingBoxAndMask"); }
 static Status* ConvertResponseToMinAreaRectAndMask(Value*, Value**) { return not_yet("ConvertResponseToMinAreaRectAndMask"); }
