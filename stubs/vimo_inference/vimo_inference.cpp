@@ -8,6 +8,7 @@
 #include <cstdint>
 #include <cstring>
 #include <fstream>
+#include <functional>
 #include <map>
 #include <mutex>
 #include <sstream>
@@ -586,7 +587,250 @@ Value* load_params(Value* path) {
     return read_tree(in);
 }
 
-Status* not_yet(const char* what) { return fail(InternalError, std::string(what) + " is not implemented"); }
+// ---- annotations: one per item of a typed response, or the items of an AnyResponse ----
+struct Ann { float score = 0; std::string label; std::vector<P> pts; int id = 0; RR rr; };
+
+std::string sfield(Value* v, const char* key) { auto* f = field(v, key); return f ? rstr(f) : ""; }
+std::vector<Value*> list(Value* v, const char* key) {
+    auto* f = field(v, key);
+    return f && f->seq ? f->items : std::vector<Value*>{};
+}
+Value* ann_value(const Ann& a) {
+    return dict({{"score", f32(a.score)}, {"label", str(a.label)}, {"points", pts(a.pts)}, {"id", i32(a.id)},
+                 {"rotated_rect", rrect(a.rr)}});
+}
+
+std::vector<Ann> anns_of(Value* rsp) {
+    std::vector<Ann> out;
+    auto add = [&](Value* item, const char* points, const char* rotated) {
+        Ann a;
+        a.score = (float)pnum(item, "score", 0);
+        a.label = sfield(item, "label");
+        a.pts = read_pts(field(item, points));
+        a.id = (int)pnum(item, "id", 0);
+        a.rr = field(item, rotated) ? read_rrect(field(item, rotated)) : rr_of(bbox(a.pts));
+        out.push_back(a);
+        return &out.back();
+    };
+    if (field(rsp, "annotations")) {
+        for (auto* item : list(rsp, "annotations")) add(item, "points", "rotated_rect");
+        return out;
+    }
+    int type = (int)pnum(rsp, "type", 0);
+    switch (type) {
+        case 1: for (auto* item : list(rsp, "labels")) add(item, "points", "rotated_rect"); break;
+        case 2: for (auto* item : list(rsp, "boxes")) add(item, "bounding_box", "rotated_rect"); break;
+        case 8: for (auto* item : list(rsp, "boxes")) add(item, "polys", "rotated_rect"); break;
+        case 3: case 5: for (auto* item : list(rsp, "blocks")) add(item, "polygon", "rotated_rect"); break;
+        case 4:
+            for (auto* item : list(rsp, "region_infos")) add(item, "outer_contour", "min_area_rect")->score = (float)pnum(item, "mean_score", 0);
+            break;
+        case 6: case 9: {
+            int id = 0;
+            for (auto* item : list(rsp, "rois")) {
+                Ann a;
+                a.score = 1;
+                a.id = id++;
+                a.rr = type == 6 ? rr_of(read_rect(item)) : read_rrect(item);
+                a.pts = type == 6 ? corners(read_rect(item)) : corners(a.rr);
+                out.push_back(a);
+            }
+            break;
+        }
+        case 7:
+            for (auto* item : list(rsp, "abnormal_regions")) {
+                auto* a = add(item, "outer_contour", "min_area_rect");
+                a->label = "abnormal";
+                a->score = (float)pnum(rsp, "anomaly_score", 0);
+            }
+            break;
+        case 10: for (auto* item : list(rsp, "results")) add(item, "matched_features", "rotated_rect"); break;
+        case 11: case 12:
+            for (auto* item : list(rsp, type == 11 ? "socv_infos" : "usocv_infos")) {
+                auto* ci = field(item, "character_info");
+                auto* a = add(ci, "polygon", "");
+                a->id = (int)pnum(item, "id", 0);
+                if (field(item, "min_area_rect")) a->rr = read_rrect(field(item, "min_area_rect"));
+            }
+            break;
+    }
+    return out;
+}
+
+Value* to_any(Value* rsp) {
+    if (field(need(rsp), "annotations")) return retain(rsp);
+    Entries e{{"type", i32((int)pnum(rsp, "type", 0))}};
+    for (auto* key : {"roi", "rotated_roi"}) if (field(rsp, key)) e.push_back({key, retain(field(rsp, key))});
+    std::vector<Value*> items;
+    for (auto& a : anns_of(rsp)) items.push_back(ann_value(a));
+    e.push_back({"annotations", seq(items)});
+    return dict(e);
+}
+
+Rc region_rect(Value* rsp) { return field(rsp, "roi") ? read_rect(field(rsp, "roi")) : Rc{}; }
+Rc box_of(const Ann& a, Rc R) { return a.pts.empty() ? R : bbox(a.pts); }
+
+double cross(P o, P a, P b) { return (double)(a.x - o.x) * (b.y - o.y) - (double)(a.y - o.y) * (b.x - o.x); }
+// Smallest-area enclosing rotated rect: rotating calipers over the convex hull.
+RR min_area(std::vector<P> p) {
+    std::sort(p.begin(), p.end(), [](P a, P b) { return a.x < b.x || (a.x == b.x && a.y < b.y); });
+    std::vector<P> hull;
+    for (int pass = 0; pass < 2; ++pass) {
+        size_t base = hull.size();
+        for (auto& q : p) {
+            while (hull.size() >= base + 2 && cross(hull[hull.size() - 2], hull.back(), q) <= 0) hull.pop_back();
+            hull.push_back(q);
+        }
+        hull.pop_back();
+        std::reverse(p.begin(), p.end());
+    }
+    if (hull.size() < 2) return hull.empty() ? RR{} : RR{hull[0].x, hull[0].y, 0, 0, 0};
+    RR best;
+    double best_area = -1;
+    for (size_t i = 0; i < hull.size(); ++i) {
+        P a = hull[i], b = hull[(i + 1) % hull.size()];
+        double len = std::hypot(b.x - a.x, b.y - a.y);
+        if (len == 0) continue;
+        double ux = (b.x - a.x) / len, uy = (b.y - a.y) / len;
+        double u0 = 1e300, u1 = -1e300, v0 = 1e300, v1 = -1e300;
+        for (auto& q : hull) {
+            double u = q.x * ux + q.y * uy, v = -q.x * uy + q.y * ux;
+            u0 = std::min(u0, u); u1 = std::max(u1, u); v0 = std::min(v0, v); v1 = std::max(v1, v);
+        }
+        double area = (u1 - u0) * (v1 - v0);
+        if (best_area >= 0 && area >= best_area - 1e-9) continue;
+        best_area = area;
+        double cu = (u0 + u1) / 2, cv = (v0 + v1) / 2;
+        best = {(float)(cu * ux - cv * uy), (float)(cu * uy + cv * ux), (float)(u1 - u0), (float)(v1 - v0),
+                (float)(std::atan2(uy, ux) * 180 / M_PI)};
+    }
+    while (best.a < 0) { best.a += 90; std::swap(best.w, best.h); }
+    while (best.a >= 90) { best.a -= 90; std::swap(best.w, best.h); }
+    return best;
+}
+
+bool inside(const std::vector<P>& poly, double x, double y) {
+    bool in = false;
+    for (size_t i = 0, j = poly.size() - 1; i < poly.size(); j = i++) {
+        if ((poly[i].y > y) != (poly[j].y > y) &&
+            x < (poly[j].x - poly[i].x) * (y - poly[i].y) / (poly[j].y - poly[i].y) + poly[i].x)
+            in = !in;
+    }
+    return in;
+}
+// 8-bit [h, w, 1] mask over a box whose pixel (x, y) centre lies at at(x + .5, y + .5) in the
+// image; 255 inside the polygon (everywhere when there is none).
+template <class F> Value* polygon_mask(int w, int h, const std::vector<P>& poly, F at) {
+    auto* v = tensor(Uint8, {h, w, 1});
+    auto* d = (uint8_t*)v->data;
+    for (int y = 0; y < h; ++y)
+        for (int x = 0; x < w; ++x) {
+            P c = at(x + .5, y + .5);
+            d[(size_t)y * w + x] = poly.empty() || inside(poly, c.x, c.y) ? 255 : 0;
+        }
+    return v;
+}
+
+Value* regions_of(Value* rsp, bool rotated, bool masks) {
+    Rc R = region_rect(need(rsp));
+    std::vector<Value*> items;
+    for (auto& a : anns_of(rsp)) {
+        Rc box = box_of(a, R);
+        RR rr = rotated ? (a.pts.empty() ? rr_of(R) : min_area(a.pts)) : rr_of(box);
+        if (!masks) {
+            items.push_back(seq({str(a.label), rotated ? rrect(rr) : rect(box)}));
+            continue;
+        }
+        Value* mask;
+        if (rotated) {
+            double t = rr.a * M_PI / 180, c = std::cos(t), s = std::sin(t);
+            mask = polygon_mask((int)std::lround(rr.w), (int)std::lround(rr.h), a.pts, [&](double x, double y) {
+                double dx = x - rr.w / 2, dy = y - rr.h / 2;
+                return P{(float)(rr.cx + dx * c - dy * s), (float)(rr.cy + dx * s + dy * c)};
+            });
+            box = bbox(corners(rr));
+        } else {
+            mask = polygon_mask(box.w, box.h, a.pts, [&](double x, double y) { return P{(float)(box.x + x), (float)(box.y + y)}; });
+        }
+        items.push_back(dict({{"label", str(a.label)}, {"roi", rect(box)}, {"rotated_roi", rrect(rr)}, {"roi_mask", mask}}));
+    }
+    return seq(items);
+}
+
+Value* visualize(Value* rsp, Value* image) {
+    Image im = image_of(image);
+    auto* out = clone(image);
+    auto* d = (uint8_t*)out->data;
+    auto plot = [&](long x, long y) {
+        if (x < 0 || y < 0 || x >= im.cols || y >= im.rows) return;
+        for (int c = 0; c < im.ch; ++c) d[((size_t)y * im.cols + x) * im.ch + c] = 255;
+    };
+    for (auto& a : anns_of(need(rsp))) {
+        for (size_t i = 0; a.pts.size() > 1 && i < a.pts.size(); ++i) {
+            P p = a.pts[i], q = a.pts[(i + 1) % a.pts.size()];
+            long x0 = std::lround(p.x), y0 = std::lround(p.y), x1 = std::lround(q.x), y1 = std::lround(q.y);
+            long dx = std::labs(x1 - x0), dy = -std::labs(y1 - y0), sx = x0 < x1 ? 1 : -1, sy = y0 < y1 ? 1 : -1, e = dx + dy;
+            for (;;) {
+                plot(x0, y0);
+                if (x0 == x1 && y0 == y1) break;
+                long e2 = 2 * e;
+                if (e2 >= dy) { e += dy; x0 += sx; }
+                if (e2 <= dx) { e += dx; y0 += sy; }
+            }
+        }
+    }
+    return out;
+}
+
+// ---- pipelines: X's upstream modules along the edges (upstream first), then X ----
+struct Pipeline {
+    std::vector<ModDef> mods;
+    std::map<std::string, Value*> params;
+    ~Pipeline() { for (auto& kv : params) release(kv.second); }
+    Value*& params_of(const std::string& id) {
+        auto it = params.find(id);
+        if (it == params.end()) throw Err{InvalidArgument, "module id not in the pipeline: " + id};
+        return it->second;
+    }
+};
+
+Pipeline* create_pipeline(Solution* s, Value* idv) {
+    auto id = rstr(idv);
+    s->find(id);
+    auto* p = new Pipeline;
+    std::vector<std::string> seen;
+    std::function<void(const std::string&)> visit = [&](const std::string& m) {
+        if (std::find(seen.begin(), seen.end(), m) != seen.end()) return;
+        seen.push_back(m);
+        for (auto& e : s->edges) if (e.second == m) visit(e.first);
+        p->mods.push_back(s->find(m));
+        p->params[m] = dict({});
+    };
+    visit(id);
+    log(2, "pipelines created: " + id);
+    return p;
+}
+
+Value* run_pipeline(Pipeline* p, Value* req) {
+    log(3, "run pipelines " + p->mods.back().id);
+    Image im = image_of(field(need(req), "image"));
+    std::vector<Rc> regions{region_of(req, im)};
+    for (size_t i = 0; i + 1 < p->mods.size(); ++i) {
+        std::vector<Rc> next;
+        for (auto r : regions) {
+            Value* rsp = compute(p->mods[i].type, p->params_of(p->mods[i].id), im, r);
+            for (auto& a : anns_of(rsp)) next.push_back(clip(box_of(a, r), im));
+            release(rsp);
+        }
+        regions = next;
+    }
+    auto& last = p->mods.back();
+    std::vector<Value*> items;
+    for (auto r : regions) items.push_back(seq({rect(r), compute(last.type, p->params_of(last.id), im, r)}));
+    return seq(items);
+}
+
+const char* const kNoLicence = "the engine stand-in has no licence server";
 
 }  // namespace
 
@@ -691,7 +935,9 @@ static void ReleaseSolution(Solution* s) { delete s; }
 static Status* CreateModule(Solution* s, Value* id, int32_t, int32_t, Module** out) {
     return guard([&] { *out = create_module(s, id, 1); });
 }
-static Status* CreatePipelines(Solution*, Value*, int32_t, int32_t, void**) { return not_yet("CreatePipelines"); }
+static Status* CreatePipelines(Solution* s, Value* id, int32_t, int32_t, Pipeline** out) {
+    return guard([&] { *out = create_pipeline(s, id); });
+}
 static Status* GetModuleInfoFromModule(Module* m, Value** out) { return guard([&] { *out = module_info(m->def); }); }
 static Status* GetModuleParams(Module* m, Value** out) { return guard([&] { *out = retain(m->params); }); }
 static Status* SetModuleParams(Module* m, Value* params) {
@@ -716,23 +962,53 @@ static Status* LoadModuleParams(Module* m, Value* path) {
     });
 }
 static void ReleaseModule(Module* m) { delete m; }
-static Status* RunPipelines(void*, Value*, Value**) { return not_yet("RunPipelines"); }
-static void ReleasePipelines(void*) {}
-static Status* ConvertToAnyResponse(Value*, Value**) { return not_yet("ConvertToAnyResponse"); }
-static Status* Visualize(Value*, Value*, Value**) { return not_yet("Visualize"); }
-static Status* ConvertResponseToBoundingBox(Value*, Value**) { return not_yet("ConvertResponseToBoundingBox"); }
-static Status* RoiAlign(Value*, Value*, Value*, Value**) { return not_yet("RoiAlign"); }
-static Status* GetLoggingConfig(int32_t*, Value**) { return not_yet("GetLoggingConfig"); }
-static Status* SetLoggingConfig(int32_t, Value*) { return not_yet("SetLoggingConfig"); }
-static Status* GetLicenseInfo(Value**) { return not_yet("GetLicenseInfo"); }
-static Status* BindLicenseKey(Value*) { return not_yet("BindLicenseKey"); }
-static Status* UnbindLicenseKey(Value*) { return not_yet("UnbindLicenseKey"); }
-static Status* RefreshLicenseStatus() { return not_yet("RefreshLicenseStatus"); }
+static Status* RunPipelines(Pipeline* p, Value* req, Value** out) { return guard([&] { *out = run_pipeline(p, req); }); }
+static void ReleasePipelines(Pipeline* p) { delete p; }
+static Status* ConvertToAnyResponse(Value* rsp, Value** out) { return guard([&] { *out = to_any(rsp); }); }
+static Status* Visualize(Value* rsp, Value* image, Value** out) { return guard([&] { *out = visualize(rsp, image); }); }
+static Status* ConvertResponseToBoundingBox(Value* rsp, Value** out) {
+    return guard([&] { *out = regions_of(rsp, false, false); });
+}
+static Status* RoiAlign(Value* roi, Value* shifting, Value* padding, Value** out) {
+    return guard([&] {
+        Rc r = read_rect(need(roi));
+        int sx = (int)rnum(need(shifting), 0), sy = (int)rnum(shifting, 1);
+        int pw = (int)rnum(need(padding), 0), ph = (int)rnum(padding, 1);
+        *out = rect({r.x + sx - pw, r.y + sy - ph, r.w + 2 * pw, r.h + 2 * ph});
+    });
+}
+static Status* GetLoggingConfig(int32_t* level, Value** path) {
+    return guard([&] {
+        std::lock_guard<std::mutex> l(g_log);
+        *level = g_level;
+        *path = str(g_log_path);
+    });
+}
+static Status* SetLoggingConfig(int32_t level, Value* path) {
+    return guard([&] {
+        auto p = rstr(path);
+        std::lock_guard<std::mutex> l(g_log);
+        g_level = level;
+        g_log_path = p;
+    });
+}
+static Status* GetLicenseInfo(Value** out) {
+    return guard([&] { *out = str(std::string("no licence is bound: ") + kNoLicence); });
+}
+static Status* BindLicenseKey(Value*) { return fail(LicenseError, kNoLicence); }
+static Status* UnbindLicenseKey(Value*) { return fail(LicenseError, kNoLicence); }
+static Status* RefreshLicenseStatus() { return fail(LicenseError, kNoLicence); }
 static Status* CreateModuleWithOption(Solution* s, Value* id, Value* option, Module** out) {
     return guard([&] { *out = create_module(s, id, (int)pnum(option, "max_batch", 1)); });
 }
-static Status* CreatePipelinesWithOptions(Solution*, Value*, Value*, void**) { return not_yet("CreatePipelinesWithOptions"); }
-static Status* SetCustomLogger(LoggerCallBack) { return not_yet("SetCustomLogger"); }
+static Status* CreatePipelinesWithOptions(Solution* s, Value* id, Value*, Pipeline** out) {
+    return guard([&] { *out = create_pipeline(s, id); });
+}
+static Status* SetCustomLogger(LoggerCallBack cb) {
+    std::lock_guard<std::mutex> l(g_log);
+    g_logger = cb;
+    return nullptr;
+}
 static Status* QueryModuleFeature(Module* m, int32_t feature, Value** out) {
     return guard([&] {
         if (feature != 0) throw Err{InvalidArgument, "unknown module feature " + std::to_string(feature)};
@@ -752,15 +1028,63 @@ static Status* RunModuleBatch(Module* m, Value* reqs, Value** out) {
         *out = seq(rsps);
     });
 }
-static Status* RunPipelinesBatch(void*, Value*, Value**) { return not_yet("RunPipelinesBatch"); }
-static Status* ConvertResponseToBoundingBoxAndMask(Value*, Value**) { return not_yet("ConvertResponseToBoundingBoxAndMask"); }
-static Status* ConvertResponseToMinAreaRectAndMask(Value*, Value**) { return not_yet("ConvertResponseToMinAreaRectAndMask"); }
-static Status* ConvertResponseToMinAreaRect(Value*, Value**) { return not_yet("ConvertResponseToMinAreaRect"); }
-static Status* GetPipelinesModuleInfoList(void*, Value**) { return not_yet("GetPipelinesModuleInfoList"); }
-static Status* GetPipelinesParams(void*, Value*, Value**) { return not_yet("GetPipelinesParams"); }
-static Status* SetPipelinesParams(void*, Value*, Value*) { return not_yet("SetPipelinesParams"); }
-static Status* SavePipelinesParams(void*, Value*) { return not_yet("SavePipelinesParams"); }
-static Status* LoadPipelinesParams(void*, Value*) { return not_yet("LoadPipelinesParams"); }
+static Status* RunPipelinesBatch(Pipeline* p, Value* reqs, Value** out) {
+    return guard([&] {
+        if (!need(reqs)->seq) throw Err{InvalidArgument, "requests are not a sequence"};
+        std::vector<Value*> lists;
+        try { for (auto* req : reqs->items) lists.push_back(run_pipeline(p, req)); }
+        catch (...) { for (auto* l : lists) release(l); throw; }
+        *out = seq(lists);
+    });
+}
+static Status* ConvertResponseToBoundingBoxAndMask(Value* rsp, Value** out) {
+    return guard([&] { *out = regions_of(rsp, false, true); });
+}
+static Status* ConvertResponseToMinAreaRectAndMask(Value* rsp, Value** out) {
+    return guard([&] { *out = regions_of(rsp, true, true); });
+}
+static Status* ConvertResponseToMinAreaRect(Value* rsp, Value** out) {
+    return guard([&] { *out = regions_of(rsp, true, false); });
+}
+static Status* GetPipelinesModuleInfoList(Pipeline* p, Value** out) {
+    return guard([&] {
+        std::vector<Value*> items;
+        for (auto& m : p->mods) items.push_back(module_info(m));
+        *out = seq(items);
+    });
+}
+static Status* GetPipelinesParams(Pipeline* p, Value* id, Value** out) {
+    return guard([&] { *out = retain(p->params_of(rstr(id))); });
+}
+static Status* SetPipelinesParams(Pipeline* p, Value* id, Value* params) {
+    return guard([&] {
+        auto& slot = p->params_of(rstr(id));
+        auto* copy = clone(need(params));
+        release(slot);
+        slot = copy;
+    });
+}
+static Status* SavePipelinesParams(Pipeline* p, Value* path) {
+    return guard([&] {
+        Entries e;
+        for (auto& kv : p->params) e.push_back({kv.first, retain(kv.second)});
+        auto* all = dict(e);
+        try { save_params(path, all); } catch (...) { release(all); throw; }
+        release(all);
+    });
+}
+static Status* LoadPipelinesParams(Pipeline* p, Value* path) {
+    return guard([&] {
+        auto* all = load_params(path);
+        for (auto& kv : entries(all)) {
+            auto it = p->params.find(kv.first);
+            if (it == p->params.end()) continue;
+            release(it->second);
+            it->second = retain(kv.second);
+        }
+        release(all);
+    });
+}
 
 #define SLOT(f) reinterpret_cast<void*>(&f)
 
