@@ -1,7 +1,9 @@
 // Stand-in for the native inference engine "vimo_inference" that the library in src/ wraps.
 // The maker's engine cannot be had here, so this plain replacement lets the library's code run:
-// it does the container work for real (values, tensors, sequences, status objects, solutions)
-// and answers with results computed from its input. It is not a neural network.
+// it does the container work for real (values, tensors, sequences, status objects, solutions,
+// modules, pipelines, parameters, files) and answers each module with results computed from the
+// request image by simple rules (foreground: gray >= 128). It is not a neural network, and it
+// has no licence server: the licence calls always refuse.
 // Spec: ../shared/engine-standin.md. Built by stubs/vimo_inference.targets with g++.
 #include <algorithm>
 #include <cmath>
