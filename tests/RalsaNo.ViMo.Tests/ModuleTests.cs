@@ -200,6 +200,9 @@ public class ModuleTests : IDisposable
         module.Run(new Request(Drawn.Image(), rotated), out DetectionResponse byRotated);
         Assert.Equal(new Rect(5, 5, 30, 25), byRotated.Roi);
         Assert.Equal(new[] { Drawn.A }, byRotated.Boxes.Select(b => BoxOf(b.BoundingBox)));
+
+        module.Run(new Request(Drawn.Image(), new Rect(50, 30, 50, 50), rotated, InferRoiType.Regular), out DetectionResponse regular);
+        Assert.Equal(new[] { Drawn.B }, regular.Boxes.Select(b => BoxOf(b.BoundingBox)));
     }
 
     [Fact]
