@@ -138,8 +138,15 @@ Entries entries(Value* v) {
     return e;
 }
 Value* field(Value* v, const std::string& key) {
-    for (auto& kv : entries(v)) if (kv.first == key) return kv.second;
+    if (!is_dict(v)) return nullptr;
+    auto& k = v->items[0]->items;
+    auto& x = v->items[1]->items;
+    for (size_t i = 0; i < k.size() && i < x.size(); ++i) if (rstr(k[i]) == key) return x[i];
     return nullptr;
+}
+std::vector<Value*> list(Value* v, const char* key) {
+    auto* f = field(v, key);
+    return f && f->seq ? f->items : std::vector<Value*>{};
 }
 
 // ---- status and logging ----
@@ -302,8 +309,10 @@ Rc clip(Rc r, const Image& im) {
 Rc region_of(Value* req, const Image& im) {
     auto* t = field(req, "infer_roi_type");
     int type = t ? (int)rnum(t) : 0;
-    Rc roi = field(req, "roi") ? read_rect(field(req, "roi")) : Rc{};
-    RR rr = field(req, "rotated_roi") ? read_rrect(field(req, "rotated_roi")) : RR{};
+    auto* roi_value = field(req, "roi");
+    auto* rr_value = field(req, "rotated_roi");
+    Rc roi = roi_value ? read_rect(roi_value) : Rc{};
+    RR rr = rr_value ? read_rrect(rr_value) : RR{};
     if (type == 1) return clip(roi, im);
     if (type == 2 || (rr.w != 0 && rr.h != 0)) return clip(bbox(corners(rr)), im);
     return clip(roi, im);
@@ -446,7 +455,7 @@ Value* compute(int type, Value* params, const Image& im, Rc R) {
         }
         case 6:  // MultiRoi
         case 9: {  // MultiRotatedRoi
-            for (auto* b : (field(params, "boxes") ? field(params, "boxes")->items : std::vector<Value*>{})) {
+            for (auto* b : list(params, "boxes")) {
                 bool ratio = pnum(b, "type", 1) == 1;
                 float sx = ratio ? R.w : 1, sy = ratio ? R.h : 1;
                 if (type == 6) {
@@ -468,8 +477,9 @@ Value* compute(int type, Value* params, const Image& im, Rc R) {
             rsp.push_back({"label", str(share > pnum(params, "abnormal_threshold", 0) ? "abnormal" : "normal")});
             if (pnum(params, "with_heatmap", 1)) rsp.push_back({"heatmap", float_map(s, R)});
             if (pnum(params, "with_abnormal_region", 0)) {
+                double area_threshold = pnum(params, "area_threshold", 0);
                 for (auto& c : s.comps)
-                    if (c.area > pnum(params, "area_threshold", 0)) items.push_back(dict(region(c)));
+                    if (c.area > area_threshold) items.push_back(dict(region(c)));
                 rsp.push_back({"abnormal_regions", seq(items)});
             }
             break;
@@ -593,10 +603,6 @@ Value* load_params(Value* path) {
 struct Ann { float score = 0; std::string label; std::vector<P> pts; int id = 0; RR rr; };
 
 std::string sfield(Value* v, const char* key) { auto* f = field(v, key); return f ? rstr(f) : ""; }
-std::vector<Value*> list(Value* v, const char* key) {
-    auto* f = field(v, key);
-    return f && f->seq ? f->items : std::vector<Value*>{};
-}
 Value* ann_value(const Ann& a) {
     return dict({{"score", f32(a.score)}, {"label", str(a.label)}, {"points", pts(a.pts)}, {"id", i32(a.id)},
                  {"rotated_rect", rrect(a.rr)}});
