@@ -48,9 +48,10 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
             object obj = new T();
             foreach (var field in fields)
             {
-                // Incoming keys are normalised before lookup, so "BoxWidth" and "box_width" both
-                // find a property keyed "box_width".
-                if (s_prop_map.TryGetValue(ToSnakeCase(field.Key), out var prop))
+                // A key is looked up as given, then normalised, so "BoxWidth" and "box_width" both
+                // find a property keyed "box_width" and an attribute name matches as written.
+                if (s_prop_map.TryGetValue(field.Key, out var prop) ||
+                    s_prop_map.TryGetValue(ToSnakeCase(field.Key), out prop))
                 {
                     // The flag is set per property on the shared options object, so it must be
                     // assigned before every nested call and never left over from the previous
@@ -72,7 +73,7 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
             // Null properties are left out, so reading the result back leaves them at their
             // defaults.
             var fields = s_prop_map.Where(x => x.Value.GetValue(value) != null)
-                                    .ToDictionary(x => ToSnakeCase(x.Key), x =>
+                                    .ToDictionary(x => x.Key, x =>
                                     {
                                         options.MatDeepCopy = x.Value.GetCustomAttributes(typeof(MatDeepCopyAttribute), true).Length != 0;
                                         return ValueSerializer.Serialize(x.Value.GetValue(value), x.Value.PropertyType, options);

@@ -41,8 +41,9 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
             object obj = new T();
             foreach (var field in fields)
             {
-                // Keys are normalised before lookup; unknown keys are skipped.
-                if (s_prop_map.TryGetValue(ToSnakeCase(field.Key), out var prop))
+                // Keys are looked up as given, then normalised; unknown keys are skipped.
+                if (s_prop_map.TryGetValue(field.Key, out var prop) ||
+                    s_prop_map.TryGetValue(ToSnakeCase(field.Key), out prop))
                 {
                     // Assigned before each nested call, because the options object is shared.
                     options.MatDeepCopy = prop.GetCustomAttributes(typeof(MatDeepCopyAttribute), true).Length != 0;
@@ -59,7 +60,7 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
             if (options == null) options = new ConverterOption();
 
             // Unlike the class converter, properties are written even when null.
-            var fields = s_prop_map.ToDictionary(x => ToSnakeCase(x.Key), x =>
+            var fields = s_prop_map.ToDictionary(x => x.Key, x =>
             {
                 options.MatDeepCopy = x.Value.GetCustomAttributes(typeof(MatDeepCopyAttribute), true).Length != 0;
                 return ValueSerializer.Serialize(x.Value.GetValue(value), x.Value.PropertyType, options);
