@@ -47,12 +47,17 @@ namespace RalsaNo.ViMo
 
         internal static VimoException Create(ErrorCode code, string message)
         {
-            // The message is converted to a zero-terminated UTF-8 array before its address is
-            // taken.
+            // The message is converted to a zero-terminated UTF-8 array, pinned while the engine
+            // reads it.
             var message_bytes = InteropServices.StringToZeroTerminatedUtf8(message);
             // The status is created and released right away; only the managed exception carries
             // the code and message onward.
-            var status = ApiBase.CreateStatus(code, Marshal.UnsafeAddrOfPinnedArrayElement(message_bytes, 0));
+            IntPtr status;
+            unsafe
+            {
+                fixed (byte* messagePtr = message_bytes)
+                    status = ApiBase.CreateStatus(code, (IntPtr)messagePtr);
+            }
             ApiBase.ReleaseStatus(status);
             return new VimoException(code, message);
         }

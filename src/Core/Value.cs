@@ -22,8 +22,12 @@ namespace RalsaNo.ViMo.Core
 
             VimoException.ThrowOnError(ApiBase.GetDimensionsCount(ptr, out var count));
             var dims = new ulong[(uint) count];
-            VimoException.ThrowOnError(
-                ApiBase.GetDimensions(ptr, Marshal.UnsafeAddrOfPinnedArrayElement(dims, 0), count));
+            unsafe
+            {
+                // Pinned while the engine writes into it.
+                fixed (ulong* dimsPtr = dims)
+                    VimoException.ThrowOnError(ApiBase.GetDimensions(ptr, (IntPtr) dimsPtr, count));
+            }
             // Dimensions are truncated to int without an overflow check. A value above
             // int.MaxValue wraps, for example 2^32+5 becomes 5.
             Dims = dims.Select(x => unchecked((int) x)).ToArray();
@@ -66,11 +70,16 @@ namespace RalsaNo.ViMo.Core
 
         public static Value Create(in List<Value> sequence)
         {
-            // Only the raw handles are passed. The sequence's Values keep ownership and must stay
-            // alive at least until the native call returns.
+            // Only the raw handles are passed, in an array pinned for the call. The sequence's
+            // Values keep ownership and must stay alive at least until the native call returns.
             var handles = sequence.Select(x => x.DangerousGetHandle()).ToArray();
-            VimoException.ThrowOnError(ApiBase.CreateValueSequence(
-                Marshal.UnsafeAddrOfPinnedArrayElement(handles, 0), (UIntPtr) handles.Count(), out var ptr));
+            IntPtr ptr;
+            unsafe
+            {
+                fixed (IntPtr* handlesPtr = handles)
+                    VimoException.ThrowOnError(ApiBase.CreateValueSequence(
+                        (IntPtr) handlesPtr, (UIntPtr) handles.Count(), out ptr));
+            }
             return new Value(ptr);
         }
 
