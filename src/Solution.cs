@@ -33,12 +33,15 @@ namespace RalsaNo.ViMo
 
         /// <summary>
         /// The path is serialized into a disposable native value that is freed when the method
-        /// returns; the engine writes the new handle straight into the handle field.
+        /// returns; the engine writes the new handle straight into the handle field, and a
+        /// solution loaded before is released once the new one has loaded.
         /// </summary>
         public void LoadFromFile(in string configPath)
         {
             using var path = ValueSerializer.Serialize<string>(in configPath);
+            var previous = handle;
             VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromFile(path.DangerousGetHandle(), out handle));
+            if (previous != IntPtr.Zero) ViMoStd.InferenceApi.ReleaseSolution(previous);
         }
 
         /// <summary>
@@ -49,16 +52,28 @@ namespace RalsaNo.ViMo
         public void LoadFromMemory(in string buffer)
         {
             byte[] byteBuffer = Encoding.UTF8.GetBytes(buffer);
-            // An empty string gives an empty array, and taking the address of element 0 then
-            // throws before the engine is called.
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byteBuffer, 0), (UIntPtr)byteBuffer.LongLength, out handle));
+            var previous = handle;
+            // The array is pinned for the call; an empty string gives an empty array, which goes
+            // over as a null pointer of length zero.
+            unsafe
+            {
+                fixed (byte* bufferPtr = byteBuffer)
+                    VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromMemory((IntPtr)bufferPtr, (UIntPtr)byteBuffer.LongLength, out handle));
+            }
+            if (previous != IntPtr.Zero) ViMoStd.InferenceApi.ReleaseSolution(previous);
         }
 
         public void LoadFromMemory(in byte[] bufferByte)
         {
-            // The array is not pinned for the call; the length goes over as an unsigned native
-            // size taken from LongLength.
-            VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromMemory(Marshal.UnsafeAddrOfPinnedArrayElement(bufferByte, 0), (UIntPtr)bufferByte.LongLength, out handle));
+            var previous = handle;
+            // The array is pinned for the call; the length goes over as an unsigned native size
+            // taken from LongLength.
+            unsafe
+            {
+                fixed (byte* bufferPtr = bufferByte)
+                    VimoException.ThrowOnError(ViMoStd.InferenceApi.CreateSolutionFromMemory((IntPtr)bufferPtr, (UIntPtr)bufferByte.LongLength, out handle));
+            }
+            if (previous != IntPtr.Zero) ViMoStd.InferenceApi.ReleaseSolution(previous);
         }
 
         public T CreateModule<T>(in string moduleId, bool useGpu, int deviceId, int maxBatchSize = 1) where T : IModule
