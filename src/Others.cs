@@ -314,7 +314,7 @@ namespace RalsaNo.ViMo
 
     /// <summary>
     /// A rotated ROI given by its center rather than a corner. It defaults to the whole image,
-    /// centered at the origin in Ratio units and not rotated.
+    /// centered in the image in Ratio units and not rotated.
     /// </summary>
     public struct MultiRotatedRoiBox
     {
@@ -327,8 +327,8 @@ namespace RalsaNo.ViMo
 
         public MultiRotatedRoiBox() {
             type = MultiRoiType.Ratio;
-            centerX = 0f;
-            centerY = 0f;
+            centerX = 0.5f;
+            centerY = 0.5f;
             width = 1f;
             height = 1f;
             angle = 0f;

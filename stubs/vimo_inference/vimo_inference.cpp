@@ -462,7 +462,7 @@ Value* compute(int type, Value* params, const Image& im, Rc R) {
                     items.push_back(rect({R.x + (int)std::lround(pnum(b, "x", 0) * sx), R.y + (int)std::lround(pnum(b, "y", 0) * sy),
                                           (int)std::lround(pnum(b, "width", 1) * sx), (int)std::lround(pnum(b, "height", 1) * sy)}));
                 } else {
-                    items.push_back(rrect({(float)(R.x + pnum(b, "center_x", 0) * sx), (float)(R.y + pnum(b, "center_y", 0) * sy),
+                    items.push_back(rrect({(float)(R.x + pnum(b, "center_x", 0.5) * sx), (float)(R.y + pnum(b, "center_y", 0.5) * sy),
                                            (float)(pnum(b, "width", 1) * sx), (float)(pnum(b, "height", 1) * sy),
                                            (float)pnum(b, "angle", 0)}));
                 }

@@ -137,6 +137,10 @@ public class ModuleTests : IDisposable
         };
         module.Run(_request, out MultiRotatedRoiResponse rsp);
         Assert.Equal(new RotatedRect(new Point2f(50, 40), new Size2f(10, 40), 30), Assert.Single(rsp.Rois));
+
+        module.Params = new MultiRotatedRoiParams { Boxes = new() { new MultiRotatedRoiBox() } };
+        module.Run(_request, out MultiRotatedRoiResponse whole);
+        Assert.Equal(Assert.Single(plain.Rois), Assert.Single(whole.Rois));
     }
 
     [Fact]
