@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using RalsaNo.ViMo.Container;
 using RalsaNo.ViMo.Core;
@@ -74,8 +75,10 @@ namespace RalsaNo.ViMo
                     handle, dsv_req.DangerousGetHandle(), out var dsv_rsp));
                 rsp = ValueSerializer.Deserialize<TResponse>(dsv_rsp);
                 // Keeps the request and any clones alive until the native run has returned, so
-                // their pixel buffers are not collected while in use.
+                // their pixel buffers are not collected while in use; the clones are released then.
                 GC.KeepAlive(createdReq);
+                if (!ReferenceEquals(createdReq.Image, req.Image)) createdReq.Image.Dispose();
+                if (!ReferenceEquals(createdReq.RoiMask, req.RoiMask)) createdReq.RoiMask.Dispose();
             }
         }
 
@@ -104,8 +107,13 @@ namespace RalsaNo.ViMo
                     handle, dsv_reqs.DangerousGetHandle(), out var dsv_rsps));
                 rsps = ValueSerializer.Deserialize<List<TResponse>>(dsv_rsps);
                 // Keeps every request in the batch, including clones, alive until the native batch
-                // run has returned.
+                // run has returned; the clones are released then.
                 GC.KeepAlive(requests);
+                foreach (var (createdReq, req) in requests.Zip(reqs))
+                {
+                    if (!ReferenceEquals(createdReq.Image, req.Image)) createdReq.Image.Dispose();
+                    if (!ReferenceEquals(createdReq.RoiMask, req.RoiMask)) createdReq.RoiMask.Dispose();
+                }
             }
         }
     }

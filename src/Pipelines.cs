@@ -51,8 +51,10 @@ namespace RalsaNo.ViMo
                     handle, dsv_req.DangerousGetHandle(), out var dsv_rsps));
                 rsps = ValueSerializer.Deserialize<ResponseList<T>>(dsv_rsps);
                 // Keeps the request and any cloned buffers alive until the native pipeline run has
-                // returned.
+                // returned; the clones are released then.
                 GC.KeepAlive(createdReq);
+                if (!ReferenceEquals(createdReq.Image, req.Image)) createdReq.Image.Dispose();
+                if (!ReferenceEquals(createdReq.RoiMask, req.RoiMask)) createdReq.RoiMask.Dispose();
             }
         }
 
@@ -76,6 +78,11 @@ namespace RalsaNo.ViMo
                     handle, dsv_reqs.DangerousGetHandle(), out var dsv_rsps));
                 rsps = ValueSerializer.Deserialize<List<ResponseList<T>>>(dsv_rsps);
                 GC.KeepAlive(requests);
+                foreach (var (createdReq, req) in requests.Zip(reqs))
+                {
+                    if (!ReferenceEquals(createdReq.Image, req.Image)) createdReq.Image.Dispose();
+                    if (!ReferenceEquals(createdReq.RoiMask, req.RoiMask)) createdReq.RoiMask.Dispose();
+                }
             }
         }
 

@@ -113,8 +113,8 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters.OpenCvSharp
                 var source = new Span<byte>(new_mat.Data.ToPointer(), length);
                 var dest = new Span<byte>(target.ToPointer(), length);
                 source.CopyTo(dest);
-                // Keeps the clone alive until the raw copy from its buffer has finished.
-                GC.KeepAlive(new_mat);
+                // The clone is released once the raw copy from its buffer has finished.
+                new_mat.Dispose();
                 return buffer;
             }
             // Shares the Mat's buffer with the tensor without copying; the Mat must outlive the
