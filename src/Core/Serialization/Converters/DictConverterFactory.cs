@@ -7,21 +7,23 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
 {
     /// <summary>
     /// Handles IDictionary&lt;,&gt; itself and any generic type implementing it. CreateConverter
-    /// still builds a Dictionary&lt;,&gt; converter for anything that is not IDictionary&lt;,&gt;.
+    /// builds a converter of the concrete type for anything that is not IDictionary&lt;,&gt;.
     /// </summary>
     internal class DictConverterFactory : ValueConverterFactory
     {
         public override ValueConverter CreateConverter(Type type)
         {
-            // Assumes the first two generic arguments are the key and value types.
-            var kType = type.GetGenericArguments()[0];
-            var vType = type.GetGenericArguments()[1];
+            // The key and value types are those of the IDictionary<,> that the type implements.
+            var dictType = type.GetGenericTypeDefinition() == typeof(IDictionary<,>) ? type
+                : type.GetInterfaces().First(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(IDictionary<,>));
+            var kType = dictType.GetGenericArguments()[0];
+            var vType = dictType.GetGenericArguments()[1];
 
             return type.GetGenericTypeDefinition() == typeof(IDictionary<,>)
                 ? (ValueConverter)Activator.CreateInstance(
                     typeof(IDictionaryConverterInner<,>).MakeGenericType(kType, vType))
                 : (ValueConverter)Activator.CreateInstance(
-                    typeof(DictionaryConverterInner<,>).MakeGenericType(kType, vType));
+                    typeof(DictionaryConverterInner<,,>).MakeGenericType(type, kType, vType));
         }
 
         internal override bool CanConvert(Type typeToConvert)
@@ -106,13 +108,14 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
 
         /// <summary>
         /// Same wire form and disposal rules as the IDictionary converter, but it returns and
-        /// accepts the concrete Dictionary type.
+        /// accepts the concrete dictionary type.
         /// </summary>
-        private class DictionaryConverterInner<TKey, TValue> : ValueConverter<Dictionary<TKey, TValue>>
+        private class DictionaryConverterInner<TDict, TKey, TValue> : ValueConverter<TDict>
+            where TDict : IDictionary<TKey, TValue>, new()
         {
-            internal override Dictionary<TKey, TValue> Read(in Value value, Type typeToConvert, ConverterOption options)
+            internal override TDict Read(in Value value, Type typeToConvert, ConverterOption options)
             {
-                var dict = new Dictionary<TKey, TValue>();
+                var dict = new TDict();
                 var lists = ValueSerializer.Deserialize<List<List<Value>>>(value, options);
                 var keys = lists[0];
                 var values = lists[1];
@@ -136,7 +139,7 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
                 return dict;
             }
 
-            internal override Value Write(Dictionary<TKey, TValue> dictionary, ConverterOption options)
+            internal override Value Write(TDict dictionary, ConverterOption options)
             {
                 var keys = new List<Value>();
                 var values = new List<Value>();
