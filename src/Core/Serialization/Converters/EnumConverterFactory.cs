@@ -17,22 +17,20 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
         }
 
         /// <summary>
-        /// Enums travel as a 32-bit int.
+        /// Enums travel as a 32-bit int, whatever their underlying type.
         /// </summary>
         private class EnumConverterInner<T> : ValueConverter<T> where T : Enum
         {
             internal override T Read(in Value value, Type typeToConvert, ConverterOption options)
             {
-                // The int is reinterpreted in place; this assumes the enum's underlying type is
-                // four bytes wide.
                 int type = ValueSerializer.Deserialize<int>(value, options);
-                return Unsafe.As<int, T>(ref type);
+                return (T)Enum.ToObject(typeof(T), type);
             }
 
             internal override Value Write(T value, ConverterOption options)
             {
-                // Reinterprets the enum bits as an int, with no range check on the value.
-                return ValueSerializer.Serialize(Unsafe.As<T, int>(ref value), options);
+                // Narrows the enum value to an int, with no range check on the value.
+                return ValueSerializer.Serialize(unchecked((int)Convert.ToInt64(value)), options);
             }
         }
     }
