@@ -11,9 +11,8 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
         internal override AnyResponse Read(in Value value, System.Type typeToConvert, ConverterOption? options)
         {
             VimoException.ThrowOnError(ViMoStd.InferenceApi.ConvertToAnyResponse(value.DangerousGetHandle(), out var ptr));
-            // typedValue is never disposed here, so its handle is released only when the
-            // SafeHandle is finalized.
-            var typedValue = new Value(ptr);
+            // typedValue is released once the class mapping has read it.
+            using var typedValue = new Value(ptr);
             return base.Read(in typedValue, typeToConvert, options);
         }
     }

@@ -28,13 +28,11 @@ namespace RalsaNo.ViMo.Core.Serialization.Converters
         {
             internal override Tuple<T1, T2> Read(in Value value, Type typeToConvert, ConverterOption options)
             {
-                var v1 = value.GetValue(0);
-                var v2 = value.GetValue(1);
-                // Both children are deserialised before either is released.
+                using var v1 = value.GetValue(0);
+                using var v2 = value.GetValue(1);
+                // Both children are deserialised before either is released, also when one fails.
                 var result = new Tuple<T1, T2>(ValueSerializer.Deserialize<T1>(v1, options),
                                     ValueSerializer.Deserialize<T2>(v2, options));
-                v1.Dispose();
-                v2.Dispose();
                 return result;
             }
 
