@@ -90,8 +90,10 @@ namespace RalsaNo.ViMo
         {
             VimoException.Expects(ErrorCode.InternalError,
                 !IsInvalid, "object be disposed");
+            // Enumerated once, so the clones below can be told from the caller's images.
+            var originals = reqs.ToList();
             var requests = new List<Request>();
-            foreach (var req in reqs)
+            foreach (var req in originals)
             {
                 VimoException.Expects(ErrorCode.InvalidImageData,
                 !req.Image.Empty(), "request image is empty");
@@ -109,7 +111,7 @@ namespace RalsaNo.ViMo
                 // Keeps every request in the batch, including clones, alive until the native batch
                 // run has returned; the clones are released then.
                 GC.KeepAlive(requests);
-                foreach (var (createdReq, req) in requests.Zip(reqs))
+                foreach (var (createdReq, req) in requests.Zip(originals))
                 {
                     if (!ReferenceEquals(createdReq.Image, req.Image)) createdReq.Image.Dispose();
                     if (!ReferenceEquals(createdReq.RoiMask, req.RoiMask)) createdReq.RoiMask.Dispose();

@@ -66,8 +66,10 @@ namespace RalsaNo.ViMo
             where T : Response
         {
             // ToList runs the copies now, so the list that is kept alive is the same one that was
-            // serialized.
-            var requests = reqs.Select(x => new Request(x.Image.IsContinuous() ? x.Image : x.Image.Clone(),
+            // serialized; the caller's requests are enumerated once, so the clones can be told
+            // from their images.
+            var originals = reqs.ToList();
+            var requests = originals.Select(x => new Request(x.Image.IsContinuous() ? x.Image : x.Image.Clone(),
                                                       x.Roi,
                                                       x.RotatedRoi,
                                                       x.InferRoiType,
@@ -78,7 +80,7 @@ namespace RalsaNo.ViMo
                     handle, dsv_reqs.DangerousGetHandle(), out var dsv_rsps));
                 rsps = ValueSerializer.Deserialize<List<ResponseList<T>>>(dsv_rsps);
                 GC.KeepAlive(requests);
-                foreach (var (createdReq, req) in requests.Zip(reqs))
+                foreach (var (createdReq, req) in requests.Zip(originals))
                 {
                     if (!ReferenceEquals(createdReq.Image, req.Image)) createdReq.Image.Dispose();
                     if (!ReferenceEquals(createdReq.RoiMask, req.RoiMask)) createdReq.RoiMask.Dispose();
