@@ -3,7 +3,6 @@ using OpenCvSharp;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Runtime.InteropServices;
 
 using RalsaNo.ViMo.Container;
 using RalsaNo.ViMo.Core;

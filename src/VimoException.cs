@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 using RalsaNo.ViMo.Common;
 using RalsaNo.ViMo.Core;

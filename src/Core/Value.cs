@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using RalsaNo.ViMo.Container;
 

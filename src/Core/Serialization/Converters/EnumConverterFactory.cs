@@ -1,6 +1,5 @@
 using RalsaNo.ViMo.Core.Serialization.Converters;
 using System;
-using System.Runtime.CompilerServices;
 
 namespace RalsaNo.ViMo.Core.Serialization.Converters
 {
